@@ -80,6 +80,7 @@ namespace RemObjects.SDK
         {
             MemoryStream data = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(data);
+            // An error reply carries its text where the library name stands.
             writer.Write(fError != null);
             writer.Write(fError ?? LibraryName ?? "");
             writer.Write(InterfaceName ?? "");
