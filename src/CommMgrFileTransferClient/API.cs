@@ -32,15 +32,15 @@ namespace CommMgrFileTransferClient
 		/// </summary>
 		static API() 
         {
+            // Subscribed before the form is built, so it can resolve the assemblies that the
+            // form's own construction needs.
+            System.AppDomain.CurrentDomain.AssemblyResolve +=new ResolveEventHandler(CurrentDomain_AssemblyResolve);
             _hiddenFrm = new HiddenMainFrm();
             // Showing the form with zero opacity creates its handle without it flashing on screen,
             // after which it is hidden.
             _hiddenFrm.Opacity = 0;
             _hiddenFrm.Show();
             _hiddenFrm.Visible = false;
-            // This is subscribed after the form has been built, so it cannot resolve assemblies
-            // that the form's own construction needs.
-            System.AppDomain.CurrentDomain.AssemblyResolve +=new ResolveEventHandler(CurrentDomain_AssemblyResolve);
 		}
 
         /// <summary>
@@ -236,8 +236,7 @@ namespace CommMgrFileTransferClient
         }
 
 		/// <summary>
-		/// Filled only by a load-all call; single-name lookups check it before loading a fresh
-		/// copy.
+		/// Filled by every load, so a single-name lookup returns the copy loaded before it.
 		/// </summary>
 		private static System.Collections.Generic.Dictionary<string, System.Reflection.Assembly> s_LoadedSafeAssemblies = new System.Collections.Generic.Dictionary<string, System.Reflection.Assembly>();
 
@@ -282,7 +281,7 @@ namespace CommMgrFileTransferClient
                             }
                             else
                             {
-                                return System.Reflection.Assembly.Load(binaryassemblymem);
+                                return s_LoadedSafeAssemblies[name] = System.Reflection.Assembly.Load(binaryassemblymem);
                             }
                         }
                     }
