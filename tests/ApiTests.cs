@@ -116,6 +116,25 @@ namespace CommMgrFileTransferClient.Tests
             string small = MakeFile("small.bin", 5000);
             Assert.True(API.UploadBulkFile("bulk-named.bin", new FileStream(small, FileMode.Open, FileAccess.Read)));
             AssertStored(small, "bulk-named.bin");
+
+            // Past 2 GB the file's length and the parts' offsets no longer fit an int.
+            string huge = Path.Combine(fServer.Folder, "source", "huge.bin");
+            byte[] tail = new byte[5000];
+            new Random(1).NextBytes(tail);
+            using (FileStream fs = new FileStream(huge, FileMode.Create))
+            {
+                fs.Position = 2147483648L;
+                fs.Write(tail, 0, tail.Length);
+            }
+            Assert.True(API.UploadBulkFile(huge));
+            using (FileStream stored = File.OpenRead(Path.Combine(fServer.Folder, "huge.bin")))
+            {
+                Assert.Equal(2147483648L + tail.Length, stored.Length);
+                byte[] storedTail = new byte[tail.Length];
+                stored.Position = 2147483648L;
+                stored.Read(storedTail, 0, storedTail.Length);
+                Assert.Equal(tail, storedTail);
+            }
         }
 
         [Fact]

@@ -153,12 +153,11 @@ namespace CommMgrFileTransferClient
             {
                 using (FileStream fs = FileContents)
                 {
-                    // The cast to int overflows for files of 2 GB or more.
-                    uint chunkCount = ChunkCount((int)fs.Length);
+                    uint chunkCount = ChunkCount(fs.Length);
 
-                    // A single part goes as part 0 with size 0 and marked last; an empty file
-                    // gives zero parts and takes the multi-part branch.
-                    if (chunkCount == 1)
+                    // A single part, or an empty file with zero parts, goes as part 0 with size 0
+                    // and marked last.
+                    if (chunkCount <= 1)
                     {
                         Binary bytes = new Binary();
                         RemObjects.SDK.Helpers.StreamHelpers.CopyFromStreamToStream(FileContents, bytes);
@@ -173,9 +172,9 @@ namespace CommMgrFileTransferClient
                         {
                             // Example: a 10 MB file gives 3 parts starting at 0, 4,194,304 and
                             // 8,388,608; the last is 2,097,152 bytes long.
-                            int nStart = (int)(ChunkSize * (index - 1));
-                            int nEnd = (int)(fs.Length - nStart);
-                            int nChunk = nEnd > ChunkSize ? (int)ChunkSize : nEnd;
+                            long nStart = ChunkSize * (index - 1);
+                            long nEnd = fs.Length - nStart;
+                            int nChunk = nEnd > ChunkSize ? (int)ChunkSize : (int)nEnd;
 
                             byte[] chunk = new byte[nChunk];
                             fs.Position = nStart;
@@ -215,14 +214,13 @@ namespace CommMgrFileTransferClient
         #region Helpers
 
         /// <summary>
-        /// Rounds up: 4,194,304 bytes gives 1 part and 4,194,305 bytes gives 2; zero or negative
-        /// gives 0.
+        /// Rounds up: 4,194,304 bytes gives 1 part and 4,194,305 bytes gives 2; zero gives 0.
         /// </summary>
-        private static uint ChunkCount(int nFileSize)
+        private static uint ChunkCount(long nFileSize)
         {
             if (nFileSize > 0)
             {
-                int nRet = nFileSize / (int)ChunkSize;
+                long nRet = nFileSize / (int)ChunkSize;
                 
                 if (nFileSize % ChunkSize != 0)
                 {
