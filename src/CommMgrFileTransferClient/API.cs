@@ -15,14 +15,13 @@ namespace CommMgrFileTransferClient
     public static class API
     {
         /// <summary>
-        /// Despite the name, this is the chunk size in megabytes and also the number shown in the
-        /// too-large message.
+        /// The chunk size in megabytes, also the number shown in the too-large message.
         /// </summary>
-        private const uint MEGA_BYTE_MULTIPLIER = 4u;
+        private const uint ChunkSizeInMegabytes = 4u;
         /// <summary>
         /// 1024 * 1024 * 4 = 4,194,304 bytes per part and the upper limit for a single-call upload.
         /// </summary>
-        private const uint ChunkSize = 1024u * 1024u * MEGA_BYTE_MULTIPLIER;
+        private const uint ChunkSize = 1024u * 1024u * ChunkSizeInMegabytes;
 
         private static HiddenMainFrm _hiddenFrm;
 
@@ -107,7 +106,7 @@ namespace CommMgrFileTransferClient
                     // returning false.
                     if (fs.Length > ChunkSize)
                     {
-                        throw new Exception(string.Format("File is too large; this api only suppors files of {0}MB or less", MEGA_BYTE_MULTIPLIER));
+                        throw new Exception(string.Format("File is too large; this api only suppors files of {0}MB or less", ChunkSizeInMegabytes));
                     }
 
                     RemObjects.SDK.Helpers.StreamHelpers.CopyFromStreamToStream(fs, bytes);
