@@ -167,7 +167,7 @@ namespace CommMgrFileTransferClient
                         bool bUploadStatusSuccess = true;
                         // Stops at the first part the server rejects, and that false becomes the
                         // result.
-                        for (int index = 1; index <= chunkCount && bUploadStatusSuccess != false; index++)
+                        for (int index = 1; index <= chunkCount && bUploadStatusSuccess; index++)
                         {
                             // Example: a 10 MB file gives 3 parts starting at 0, 4,194,304 and
                             // 8,388,608; the last is 2,097,152 bytes long.
@@ -219,7 +219,7 @@ namespace CommMgrFileTransferClient
         {
             if (nFileSize > 0)
             {
-                long nRet = nFileSize / (int)ChunkSize;
+                long nRet = nFileSize / ChunkSize;
                 
                 if (nFileSize % ChunkSize != 0)
                 {
@@ -263,7 +263,7 @@ namespace CommMgrFileTransferClient
                     
                     if (stream != null)
                     {
-                        using (System.IO.Stream _stream = stream) // assure stream closes itself
+                        using (stream) // assure stream closes itself
                         {
                             byte[] binaryassemblymem = new byte[stream.Length];
                             stream.Read(binaryassemblymem, 0, binaryassemblymem.Length);
@@ -272,7 +272,7 @@ namespace CommMgrFileTransferClient
                             {
                                 s_LoadedSafeAssemblies[name] = System.Reflection.Assembly.Load(binaryassemblymem);
                             }
-                            else if (!bLoadAll && s_LoadedSafeAssemblies.ContainsKey(name)) 
+                            else if (s_LoadedSafeAssemblies.ContainsKey(name)) 
                             {
                                 return s_LoadedSafeAssemblies[name];
                             }
@@ -296,9 +296,7 @@ namespace CommMgrFileTransferClient
             System.Reflection.AssemblyName name_wo_version = new System.Reflection.AssemblyName(args.Name);
 			// Version, culture and key are dropped, so any requested version resolves to the
 			// embedded copy.
-			System.Reflection.Assembly embedded = LoadEmbeddedAssemblies(name_wo_version.Name + ".dll");
-
-			return embedded;
+			return LoadEmbeddedAssemblies(name_wo_version.Name + ".dll");
 		}
 
         #endregion //Helpers
