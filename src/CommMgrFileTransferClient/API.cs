@@ -241,13 +241,13 @@ namespace CommMgrFileTransferClient
 		{
             // Resources are read from the entry assembly, so the host program's executable must
             // embed these libraries.
-            System.Reflection.Assembly obj = System.Reflection.Assembly.GetEntryAssembly();
-            string[] strArray = new string[] { "RemObjects.InternetPack.dll", "RemObjects.SDK.dll", "RemObjects.SDK.ZLib.dll" };
+            System.Reflection.Assembly entryAssembly = System.Reflection.Assembly.GetEntryAssembly();
+            string[] embeddedAssemblyNames = new string[] { "RemObjects.InternetPack.dll", "RemObjects.SDK.dll", "RemObjects.SDK.ZLib.dll" };
 
             // A null or empty name loads and caches all three; otherwise only the matching name is
             // loaded or returned.
             bool bLoadAll = string.IsNullOrEmpty(LoadSpecificAssemblyName);
-			foreach (string name in strArray) 
+			foreach (string name in embeddedAssemblyNames) 
             {
                 if (bLoadAll) 
                 {
@@ -259,7 +259,7 @@ namespace CommMgrFileTransferClient
                     // Resource names carry this prefix followed by the file name, such as
                     // BelviNor.Components.RemObjects.SDK.dll.
                     string full_resource_name = "BelviNor.Components." + name;
-                    System.IO.Stream stream = obj.GetManifestResourceStream(full_resource_name);
+                    System.IO.Stream stream = entryAssembly.GetManifestResourceStream(full_resource_name);
                     
                     if (stream != null)
                     {
